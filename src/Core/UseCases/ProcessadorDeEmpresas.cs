@@ -1,0 +1,35 @@
+using PipefyAddCompanies.Core.Models;
+using PipefyAddCompanies.Core.Services;
+
+namespace PipefyAddCompanies.Core.UseCases;
+/// <summary>
+/// Only companies whose ExisteNoPipefy is explicitly true are skipped; a null value (never checked)
+/// counts as absent, so a card is created for it.
+/// </summary>
+public class ProcessadorDeEmpresas
+{
+    private readonly PipefyService _pipefyService;
+
+    public ProcessadorDeEmpresas(PipefyService pipefyService)
+    {
+        _pipefyService = pipefyService;
+    }
+
+    /// <summary>
+    /// Metodo que trata os registros da Planilha e adiciona os cards no Pipefy.
+    /// </summary>
+    /// <param name="Empresas"></param>
+    /// <returns></returns>
+    public async Task ProcessarAsync(IEnumerable<Empresa> Empresas)
+    {
+        foreach (var empresa in Empresas)
+        {
+            // Cards are created one at a time, in input order; a failed request throws and stops
+            // the remaining companies.
+            if (!empresa.ExisteNoPipefy.GetValueOrDefault())
+            {
+                await _pipefyService.CriarCardNoPipefy(empresa);
+            }
+        }
+    }
+}

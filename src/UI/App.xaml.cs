@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace PipefyAddCompanies.UI;
+public partial class App : Application
+{
+}
