@@ -141,7 +141,7 @@ public class PipefyService
                 createCard(
                 input:
                 {{
-                    pipe_id: 303017662,
+                    pipe_id: {_pipeId},
                     title: {JsonConvert.SerializeObject(Empresa.Nome)},
                     fields_attributes:
                     [

@@ -4,7 +4,7 @@ using PipefyAddCompanies.Core.Services;
 namespace PipefyAddCompanies.Core.UseCases;
 /// <summary>
 /// Only companies whose ExisteNoPipefy is explicitly true are skipped; a null value (never checked)
-/// counts as absent, so a card is created for it.
+/// counts as absent, so a record and a card are created for it.
 /// </summary>
 public class ProcessadorDeEmpresas
 {
@@ -24,10 +24,11 @@ public class ProcessadorDeEmpresas
     {
         foreach (var empresa in Empresas)
         {
-            // Cards are created one at a time, in input order; a failed request throws and stops
-            // the remaining companies.
+            // Records and cards are created one at a time, in input order; the card links to the new
+            // record through empresa_bd. A failed request throws and stops the remaining companies.
             if (!empresa.ExisteNoPipefy.GetValueOrDefault())
             {
+                empresa.empresa_bd = await _pipefyService.CriarRecordNoPipefy(empresa.Nome);
                 await _pipefyService.CriarCardNoPipefy(empresa);
             }
         }
