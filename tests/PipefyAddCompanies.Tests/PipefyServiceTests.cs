@@ -44,8 +44,8 @@ public class PipefyServiceTests : IAsyncLifetime
         }
     }
 
-    private PipefyService Servico(string token = "token-de-teste") =>
-        ComConfiguracao(new { ApiUrl = _url, Token = token, PipeId = "4242", TableId = "empresas" }, () => new PipefyService());
+    private PipefyService Servico(string token = "token-de-teste", string pipeId = "4242") =>
+        ComConfiguracao(new { ApiUrl = _url, Token = token, PipeId = pipeId, TableId = "empresas" }, () => new PipefyService());
 
     private static Empresa NovaEmpresa(string nome, bool? existe, string comentarios = "") =>
         new(nome, "p@x.com", "Recife", "PE", "Varejo", comentarios, "", "", "", "", "", "", "", "Livre", "CELPE", 1234.5m)
@@ -93,11 +93,20 @@ public class PipefyServiceTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task TokenErrado_ConsultaRespondeFalse()
+    public async Task CardRecusado_ProcessarAsyncLanca()
+    {
+        var processador = new ProcessadorDeEmpresas(Servico(pipeId: ""));
+
+        await Assert.ThrowsAsync<HttpRequestException>(() => processador.ProcessarAsync(new[] { NovaEmpresa("SEM PIPE", false) }));
+        Assert.Empty(_dados.Cards);
+    }
+
+    [Fact]
+    public async Task TokenErrado_ConsultaLanca()
     {
         await Servico().CriarRecordNoPipefy("COM TOKEN");
 
-        Assert.False(await Servico("token-errado").VerificarRegistroEmpresaExistente("COM TOKEN"));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Servico("token-errado").VerificarRegistroEmpresaExistente("COM TOKEN"));
     }
 
     [Fact]

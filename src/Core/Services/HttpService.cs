@@ -38,13 +38,19 @@ namespace PipefyAddCompanies.Core.Services
         internal async Task<dynamic> FazerRequisicaoApiAsync(string strQuery)
         {
             var content = new StringContent(strQuery, Encoding.UTF8, "application/json");
-            // The HTTP status is not checked; an error body is still parsed and returned, so
-            // callers must test the expected fields for null.
+            // An error status or GraphQL errors in the body throw HttpRequestException, so no caller
+            // takes a failed request for an empty answer.
             var response = await _httpClient.PostAsync(_apiUrl, content);
+            response.EnsureSuccessStatusCode();
             var jsonResponse = await response.Content.ReadAsStringAsync();
 
             // Returns a dynamic JObject, or null for an empty body.
-            return JsonConvert.DeserializeObject<dynamic>(jsonResponse);
+            var resultado = JsonConvert.DeserializeObject<dynamic>(jsonResponse);
+            if (resultado?.errors != null)
+            {
+                throw new HttpRequestException($"O Pipefy recusou a requisição: {jsonResponse}");
+            }
+            return resultado;
         }
     }
 }

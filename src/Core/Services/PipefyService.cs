@@ -66,12 +66,11 @@ public class PipefyService
         };
 
         var response = await _httpService.FazerRequisicaoApiAsync(JsonConvert.SerializeObject(query));
-        // Each step is null-conditional, so an error response or missing data yields null instead
-        // of throwing.
+        // An error response throws in HttpService; each step here is null-conditional, so missing
+        // data yields null instead of throwing.
         var test = response?.data?.table_records?.edges;
 
-        // A null or empty edge list both give false, so a failed lookup is treated as "not
-        // registered".
+        // A null or empty edge list both give false.
         return test?.Count > 0;
     }
 
@@ -227,8 +226,8 @@ public class PipefyService
                 }}
                 }}
             }}";
-        // The whole mutation is wrapped as the "query" member of a JSON body; the response,
-        // including any GraphQL errors, is discarded.
+        // The whole mutation is wrapped as the "query" member of a JSON body; GraphQL errors or an
+        // error status throw in HttpService, and the card id is not read.
         await _httpService.FazerRequisicaoApiAsync(JsonConvert.SerializeObject(new { query = mutation }));
     }
 }
