@@ -127,9 +127,9 @@ public class PipefyService
     /// <summary>
     /// Metodo que cria o card no Pipefy
     /// </summary>
-    /// <param name="Empresa"></param>
+    /// <param name="empresa"></param>
     /// <returns></returns>
-    public async Task CriarCardNoPipefy(Empresa Empresa)
+    public async Task CriarCardNoPipefy(Empresa empresa)
     {
         // Values are inlined into the query text rather than sent as variables; each goes through
         // JsonConvert.SerializeObject so quotes and backslashes are escaped as JSON string
@@ -141,7 +141,7 @@ public class PipefyService
                 input:
                 {{
                     pipe_id: {_pipeId},
-                    title: {JsonConvert.SerializeObject(Empresa.Nome)},
+                    title: {JsonConvert.SerializeObject(empresa.Nome)},
                     fields_attributes:
                     [
                     {{
@@ -154,67 +154,67 @@ public class PipefyService
                     }}
                     {{
                         field_id: ""cidade_importa_o"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.Cidade)}
+                        field_value: {JsonConvert.SerializeObject(empresa.Cidade)}
                     }}
                     {{
                         field_id: ""estado_importa_o"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.Estado)}
+                        field_value: {JsonConvert.SerializeObject(empresa.Estado)}
                     }}
                     {{
                         field_id: ""ramo_de_atividade"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.RamoAtividade)}
+                        field_value: {JsonConvert.SerializeObject(empresa.RamoAtividade)}
                     }}
                     {{
                         field_id: ""coment_rios"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.Comentarios)}
+                        field_value: {JsonConvert.SerializeObject(empresa.Comentarios)}
                     }}
                     {{
                         field_id: ""telefone_da_empresa_1"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.TelefoneEmpresa)}
+                        field_value: {JsonConvert.SerializeObject(empresa.TelefoneEmpresa)}
                     }}
                     {{
                         field_id: ""nome_do_respons_vel_por_energia"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.ResponsavelEnergia)}
+                        field_value: {JsonConvert.SerializeObject(empresa.ResponsavelEnergia)}
                     }}
                     {{
                         field_id: ""rea_do_respons_vel"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.AreaResponsavel)}
+                        field_value: {JsonConvert.SerializeObject(empresa.AreaResponsavel)}
                     }}
                     {{
                         field_id: ""telefone_do_respons_vel"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.TelefoneResponsavel)}
+                        field_value: {JsonConvert.SerializeObject(empresa.TelefoneResponsavel)}
                     }}
                     {{
                         field_id: ""celular_respons_vel"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.CelularResponsavel)}
+                        field_value: {JsonConvert.SerializeObject(empresa.CelularResponsavel)}
                     }}
                     {{
                         field_id: ""email_do_respons_vel"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.EmailResponsavel)}
+                        field_value: {JsonConvert.SerializeObject(empresa.EmailResponsavel)}
                     }}
                     {{
                         field_id: ""e_mail_2"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.Email2)}
+                        field_value: {JsonConvert.SerializeObject(empresa.Email2)}
                     }}
                     {{
                         field_id: ""ambiente_de_contrata_o"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.Ambiente)}
+                        field_value: {JsonConvert.SerializeObject(empresa.Ambiente)}
                     }}
                     {{
                         field_id: ""distribuidora"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.Distribuidora)}
+                        field_value: {JsonConvert.SerializeObject(empresa.Distribuidora)}
                     }}
                     {{
                         field_id: ""valor_da_fatura_1"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.ValorFatura)}
+                        field_value: {JsonConvert.SerializeObject(empresa.ValorFatura)}
                     }}
                     {{
                         field_id: ""empresa_bd"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.empresa_bd)}
+                        field_value: {JsonConvert.SerializeObject(empresa.empresa_bd)}
                     }}
                     {{
                         field_id: ""cidade_uf"",
-                        field_value: {JsonConvert.SerializeObject(Empresa.cidade_uf)}
+                        field_value: {JsonConvert.SerializeObject(empresa.cidade_uf)}
                     }}
                     ]
                 }}

@@ -18,11 +18,11 @@ public class ProcessadorDeEmpresas
     /// <summary>
     /// Metodo que trata os registros da Planilha e adiciona os cards no Pipefy.
     /// </summary>
-    /// <param name="Empresas"></param>
+    /// <param name="empresas"></param>
     /// <returns></returns>
-    public async Task ProcessarAsync(IEnumerable<Empresa> Empresas)
+    public async Task ProcessarAsync(IEnumerable<Empresa> empresas)
     {
-        foreach (var empresa in Empresas)
+        foreach (var empresa in empresas)
         {
             // Records and cards are created one at a time, in input order; the card links to the new
             // record through empresa_bd. A failed request throws and stops the remaining companies.
