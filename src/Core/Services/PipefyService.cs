@@ -68,10 +68,10 @@ public class PipefyService
         var response = await _httpService.FazerRequisicaoApiAsync(JsonConvert.SerializeObject(query));
         // An error response throws in HttpService; each step here is null-conditional, so missing
         // data yields null instead of throwing.
-        var test = response?.data?.table_records?.edges;
+        var edges = response?.data?.table_records?.edges;
 
         // A null or empty edge list both give false.
-        return test?.Count > 0;
+        return edges?.Count > 0;
     }
 
     /// <summary>
