@@ -97,7 +97,7 @@ public class Empresa : INotifyPropertyChanged
     public async Task AtualizarExistenciaAsync(PipefyService pipefyService)
     {
         ExisteNoPipefy = await pipefyService.VerificarRegistroEmpresaExistente(Nome);
-        // Notifies bindings after the await; the result is false, never null, once this completes.
+        // Notifies bindings after the await; the result is true or false, never null, once this completes.
         OnPropertyChanged(nameof(ExisteNoPipefy));
     }
 }
